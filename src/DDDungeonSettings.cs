@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using AYellowpaper.SerializedCollections;
-using DeepDarknessGame.GamePlay;
 using UnityEngine;
 
 [CreateAssetMenu(fileName = "DDDungeonSettings", menuName = "Scriptable Objects/DDDungeonSettings")]

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DD;
-using DeepDarknessGame.GamePlay;
 using DeepDarknessGame.Scripts;
 using DeepDarknessGame.Scripts.Enemies;
 using Unity.VisualScripting;

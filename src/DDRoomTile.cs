@@ -1,9 +1,7 @@
 using DD;
 using DeepDarknessGame.Scripts;
 using DeepDarknessGame.Scripts.Enemies;
-using DeepDarknessGame.Scripts.Inventory;
 using UnityEngine;
-using static DD.SpriteUtils;
 
 public class DDRoomTile : MonoBehaviour
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using VTools.Grid;
+using PelraRix.Grid;
 
 // Handle moving camera in scene to match the size and direction of dungeon.
 public class GridCamera : MonoBehaviour

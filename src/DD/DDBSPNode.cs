@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using PelraRix.Grid;
 using PelraRix.Utility.RandomService;
-using PelraRix.Utility.ScriptableDatasWFC;
 using PelraRix.Utility;
-using PelraRix.WaveFunctionCollaspe;
 using UnityEngine;
 using Cysharp.Threading.Tasks;
-using DD.Debugger;
 using PelraRix.ScriptableObjectDatabase;
 
 namespace DD {

@@ -1,7 +1,6 @@
 using System.Linq;
 using UnityEngine;
 using DeepDarknessGame.Systems;
-using DeepDarknessGame.DialogueSystem.Runtime;
 using DeepDarknessGame.Scripts.Items;
 using Cysharp.Threading.Tasks;
 

@@ -1,0 +1,9 @@
+namespace Components.ProceduralGeneration.NoiseLibrary
+{
+    /// <summary>
+    /// The kind of tile a noise layer places.
+    /// </summary>
+    internal enum ETileType
+    {
+    }
+}
