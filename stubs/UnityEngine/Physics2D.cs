@@ -26,6 +26,8 @@ namespace UnityEngine
     public class Rigidbody2D : Component
     {
         public Vector2 linearVelocity;
+        // Set in the prefab: how fast the body slows down on its own.
+        public float linearDamping;
     }
 
     public class Collision2D
@@ -99,6 +101,7 @@ namespace UnityEngine
             foreach (var body in colliders.Select(c => c.attachedRigidbody).Where(b => b != null).Distinct().ToList())
             {
                 if (!body) continue;
+                body.linearVelocity *= 1f / (1f + deltaTime * body.linearDamping);
                 var own = body.gameObject.components.OfType<Collider2D>().Where(c => !c.isTrigger && c.enabled).ToList();
                 // One axis at a time, so a body slides along a wall it touches.
                 for (int axis = 0; axis < 2; axis++)
