@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using UnityEngine;
 
 namespace Cysharp.Threading.Tasks
@@ -20,7 +19,7 @@ namespace Cysharp.Threading.Tasks
 
         public static UniTask CompletedTask => default;
 
-        public static UniTask Delay(int millisecondsDelay, bool ignoreTimeScale = false, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
+        public static UniTask Delay(int millisecondsDelay)
         {
             if (millisecondsDelay <= 0) return CompletedTask;
             var promise = new Promise();
@@ -58,8 +57,6 @@ namespace Cysharp.Threading.Tasks
             public void UnsafeOnCompleted(Action continuation) => promise.OnCompleted(continuation);
         }
     }
-
-    public enum PlayerLoopTiming { Update }
 
     internal class Promise
     {

@@ -16,7 +16,6 @@ namespace UnityEngine
         public Transform transform { get; }
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public GameObject gameObject => this;
 
         public GameObject() : this("New Game Object") { }
 
@@ -118,7 +117,6 @@ namespace UnityEngine
         public GameObject gameObject => owner;
         public Transform transform => owner.transform;
         public override string name { get => owner.name; set => owner.name = value; }
-        public string tag => owner.tag;
 
         public bool CompareTag(string inTag) => owner.CompareTag(inTag);
         public T GetComponent<T>() => owner.GetComponent<T>();

@@ -43,7 +43,6 @@ namespace UnityEngine
         public static implicit operator bool(Object o) => !IsNull(o);
         public override bool Equals(object other) => ReferenceEquals(this, other);
         public override int GetHashCode() => instanceId;
-        public override string ToString() => $"{name} ({GetType().Name})";
 
         public static void Destroy(Object obj, float t = 0f) => EngineLoop.ScheduleDestroy(obj, t);
 
