@@ -2,7 +2,6 @@
 // hierarchy with its serialized fields), Destroy at the end of the frame, and null for destroyed
 // objects.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -86,7 +85,6 @@ namespace UnityEngine
             map[source.transform] = clone.transform;
             clone.transform.position = source.transform.position;
             clone.transform.rotation = source.transform.rotation;
-            clone.transform.localScale = source.transform.localScale;
             foreach (var component in source.components.Where(c => !(c is Transform)))
                 map[component] = clone.AddComponentSilently(component.GetType());
             foreach (var child in source.transform.children)
@@ -114,24 +112,9 @@ namespace UnityEngine
             return field.IsPublic || field.GetCustomAttribute<SerializeField>() != null;
         }
 
-        static object Remap(object value, Dictionary<Object, Object> map)
-        {
-            switch (value)
-            {
-                case Object obj:
-                    return map.TryGetValue(obj, out var mapped) ? mapped : obj;
-                case Array array:
-                    var copy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
-                    for (int i = 0; i < array.Length; i++) copy.SetValue(Remap(array.GetValue(i), map), i);
-                    return copy;
-                case IList list when value.GetType().IsGenericType:
-                    var newList = (IList)Activator.CreateInstance(value.GetType());
-                    foreach (var item in list) newList.Add(Remap(item, map));
-                    return newList;
-                default:
-                    return value;
-            }
-        }
+        // References inside the hierarchy point at the clone's own objects.
+        static object Remap(object value, Dictionary<Object, Object> map) =>
+            value is Object obj && map.TryGetValue(obj, out var mapped) ? mapped : value;
     }
 
     public class ScriptableObject : Object

@@ -65,7 +65,6 @@ namespace UnityEngine
             if (json.TryGetProperty("tag", out var tag)) go.tag = tag.GetString();
             if (json.TryGetProperty("active", out var active)) go.SetActiveSilently(active.GetBoolean());
             if (json.TryGetProperty("position", out var position)) go.transform.position = (Vector3)Convert(typeof(Vector3), position, null);
-            if (json.TryGetProperty("localScale", out var scale)) go.transform.localScale = (Vector3)Convert(typeof(Vector3), scale, null);
             if (parent != null) go.transform.SetParent(parent, false);
             if (json.TryGetProperty("components", out var components))
                 foreach (var component in components.EnumerateArray())
@@ -108,13 +107,6 @@ namespace UnityEngine
             if (type == typeof(string)) return json.GetString();
             if (type == typeof(bool)) return json.GetBoolean();
             if (type.IsPrimitive) return System.Convert.ChangeType(json.GetDouble(), type);
-            if (type.IsArray)
-            {
-                var items = json.EnumerateArray().Select(e => Convert(type.GetElementType(), e, prefab)).ToArray();
-                var array = Array.CreateInstance(type.GetElementType(), items.Length);
-                Array.Copy(items, array, items.Length);
-                return array;
-            }
             object instance = Activator.CreateInstance(type);
             if (instance is IDictionary dictionary)
             {
