@@ -77,7 +77,8 @@ void Show()
     if (camera != null)
     {
         int size = Mathf.RoundToInt(camera.orthographicSize * 2);
-        float left = camera.transform.position.x - size / 2f, top = camera.transform.position.y + size / 2f;
+        // Tiles sit between whole units: the top edge goes up to one, so a sprite lands on the tile under its centre.
+        float left = camera.transform.position.x - size / 2f, top = (float)Math.Ceiling(camera.transform.position.y + size / 2f);
         var screen = new char[size, size];
         var depth = new float[size, size];
         foreach (var renderer in UnityEngine.Object.FindObjectsByType<SpriteRenderer>(FindObjectsSortMode.None).Where(r => r.sprite))
