@@ -77,6 +77,7 @@ public class PlayTests : Game
         Assert.NotSame(before, Player);
         Assert.False(before);
         Assert.Equal("Stage: 2", HudText("StageText"));
+        Assert.Equal(DDDungeonSettings.Instance.GetDungeonStageSize(2), Bsp.DungeonSize);
         Assert.False(boss);
     }
 

@@ -70,7 +70,8 @@ namespace DD
             if (!NextStageAvailable())
                 return;
             ++CurrentStage;
-            await GenerateDungeon(DungeonSettingsAsset.GetDungeonStageSize(CurrentStage));
+            DungeonSize = DungeonSettingsAsset.GetDungeonStageSize(CurrentStage);
+            await GenerateDungeon(DungeonSize);
         }
 
         private void FreshStart()
