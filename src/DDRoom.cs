@@ -131,7 +131,7 @@ public class DDRoom : MonoBehaviour
             $"<color=cyan>[ConstructDoorsForSide]</color> Room '{name}' | Side: {side} | Doors needed: {doorCount} | LinksCount: {LinksCount}");
 
         // At most two doors are placed per side. Neighbours past the second still stay in the
-        // list, so LinkSideNeighbors can index past the door list for them.
+        // list; LinkSideNeighbors stops once the door list is used up.
         if (doorCount > 2)
         {
             Debug.LogError($"Too many doors on the {side} side!");
@@ -215,6 +215,8 @@ public class DDRoom : MonoBehaviour
         {
             // Neighbours and door tiles are paired by index. This relies on AddNeighbor order
             // matching the order doors were built in ConstructDoorsForSide.
+            if (currentTile >= DoorTiles[NeighborSide].Count)
+                break;
             DDRoomTile MyTile = DoorTiles[NeighborSide][currentTile];
 
             if (!MyTile.bNeedToLinkDoor)

@@ -46,6 +46,31 @@ public class DungeonRuleTests : Game
     }
 
     [Fact]
+    public void ASideWithMoreNeighboursThanDoorsLinksTheDoorsItHas()
+    {
+        DDRoom Room(int x)
+        {
+            var room = new GameObject().AddComponent<DDRoom>();
+            room.InitializeRoom(new RectInt(x, 0, 6, 9), null);
+            return room;
+        }
+        DDRoom a = Room(0), b = Room(6), c = Room(12), d = Room(18), e = Room(24);
+        foreach (DDRoom right in new[] { b, c, d })
+            a.AddNeighbor(ERoomNeighborSide.Right, right);
+        b.AddNeighbor(ERoomNeighborSide.Left, a);
+        c.AddNeighbor(ERoomNeighborSide.Left, e);
+        c.AddNeighbor(ERoomNeighborSide.Left, a);
+        d.AddNeighbor(ERoomNeighborSide.Left, a);
+        foreach (DDRoom room in new[] { a, b, c, d, e }) room.OnConstructRoom();
+
+        a.LinkDoors();
+
+        var doors = Doors(a)[ERoomNeighborSide.Right];
+        Assert.Same(b, RoomOf(Destination(doors[0])));
+        Assert.Same(c, RoomOf(Destination(doors[1])));
+    }
+
+    [Fact]
     public void StageSizesAndTileSpritesFallBack()
     {
         DDDungeonSettings settings = DDDungeonSettings.Instance;
