@@ -1,4 +1,5 @@
 using DeepDarknessGame.Scripts.Enemies;
+using DeepDarknessGame.Systems;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -24,6 +25,28 @@ public class CombatRuleTests : Game
         Assert.Equal(100, HealthOf(near));
         Assert.Equal(150, HealthOf(behind));
         Assert.Equal(150, HealthOf(far));
+    }
+
+    [Fact]
+    public void TwoKillingHitsInOneFrameKillOnce()
+    {
+        Start();
+        EnemyActor goblin = Spawn("Goblin", new Vector3(1.2f, 0f, 0f));
+        int kills = 0;
+        void OnKilled(Enemy enemy) => kills++;
+        GameEvents.EnemyKilled += OnKilled;
+        try
+        {
+            goblin.TakeDamage(150);
+            goblin.TakeDamage(150);
+            EngineLoop.Step();
+            Assert.Equal(1, kills);
+            Assert.False(goblin);
+        }
+        finally
+        {
+            GameEvents.EnemyKilled -= OnKilled;
+        }
     }
 
     [Fact]

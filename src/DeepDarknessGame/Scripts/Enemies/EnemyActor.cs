@@ -57,7 +57,8 @@ namespace DeepDarknessGame.Scripts.Enemies
 
         public void TakeDamage(int amount)
         {
-            if (amount <= 0) return;
+            // A dead enemy waits for its destroy; further hits must not make it die again.
+            if (amount <= 0 || currentHealth <= 0) return;
             // A health of exactly 2000 sets up the boss bar with 2000/2000 before the first hit is
             // subtracted.
             if (currentHealth == 2000) 
