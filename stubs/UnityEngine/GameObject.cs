@@ -162,7 +162,7 @@ namespace UnityEngine
             coroutines.Remove(coroutine);
         }
 
-        internal void StopAllCoroutines()
+        public void StopAllCoroutines()
         {
             foreach (var coroutine in coroutines.ToList()) StopCoroutine(coroutine);
         }

@@ -53,12 +53,16 @@ namespace DeepDarknessGame.Scripts.Quest
             // S'abonner aux événements de gameplay pour auto-valider
             GameEvents.ItemCollected += OnItemCollected;
             GameEvents.EnemyKilled += OnEnemyKilled;
+            // A chain to the next quest stopped by OnDisable starts again.
+            if (_nextScheduled) StartCoroutine(NextQuestRoutine());
         }
 
         void OnDisable()
         {
             GameEvents.ItemCollected -= OnItemCollected;
             GameEvents.EnemyKilled -= OnEnemyKilled;
+            // Also stopped when only this component is disabled, so OnEnable never runs two chains.
+            StopAllCoroutines();
         }
 
         void Start()
