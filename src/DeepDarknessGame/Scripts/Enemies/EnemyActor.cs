@@ -89,10 +89,8 @@ namespace DeepDarknessGame.Scripts.Enemies
             if (target != null && currentHealth > 0)
             {
                 Vector2 dir = (target.position - transform.position);
-                // This holds the plain distance, not its square, and stopDistance is compared in
-                // the same units.
-                float sqrDist = dir.magnitude;
-                if (sqrDist > stopDistance)
+                float distance = dir.magnitude;
+                if (distance > stopDistance)
                 {
                     dir.Normalize();
                     transform.position += (Vector3)(dir * (moveSpeed * Time.fixedDeltaTime));
