@@ -307,14 +307,14 @@ public class DDRoom : MonoBehaviour
         return false;
     }
 
-    public void AddDoorTile(ERoomNeighborSide Side, DDRoomTile InNeighborTile)
+    public void AddDoorTile(ERoomNeighborSide Side, DDRoomTile InDoorTile)
     {
         if (!DoorTiles.ContainsKey(Side))
         {
             DoorTiles.Add(Side, new List<DDRoomTile>());
         }
 
-        DoorTiles[Side].Add(InNeighborTile);
+        DoorTiles[Side].Add(InDoorTile);
     }
 
     public void OnPlayerEnterInRoom(Player player)
