@@ -47,7 +47,7 @@ public class BSP_Correction : ProceduralGenerationMethod
         Node root = new Node(RandomService, this, TotalArea);
         Tree.Add(root);
         // The room's x and y go to world X and Z, at a fixed height of 10.
-        GameObject room = Instantiate(Test, new Vector3(root._room.x, 10, root._room.y), default(Quaternion));
+        Instantiate(Test, new Vector3(root._room.x, 10, root._room.y), default(Quaternion));
         root.ConnectSisters();
     }
 

@@ -341,10 +341,10 @@ namespace DD {
             Vector2 centerA = NodeA.NodeArea.GetFloatCenter();
 
             // 2. Offset du centre A par rapport à sa position (donc centreA - positionA)
-            Vector2 offsetA = centerA - (Vector2)NodeA.NodeArea.position;
+            Vector2 offsetA = centerA - NodeA.NodeArea.position;
 
             // 3. Centre de B moins la position de A, puis soustraire l’offset de A
-            Vector2 directionToB = (NodeB.NodeArea.GetFloatCenter() - (Vector2)NodeA.NodeArea.position) - offsetA;
+            Vector2 directionToB = (NodeB.NodeArea.GetFloatCenter() - NodeA.NodeArea.position) - offsetA;
 
             // ⚠️ Vecteurs quasi alignés sur un axe : côté direct
             if (Mathf.Abs(directionToB.x) < 0.01f)

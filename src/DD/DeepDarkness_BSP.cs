@@ -159,8 +159,7 @@ namespace DD
                         
             DDBSPNode root = new DDBSPNode(this, dungeon);
             
-            UniTask Split = root.Split();
-            await Split;
+            await root.Split();
             
             // Rooms are linked before typing because the boss choice depends on LinksCount.
             root.ConnectSisters();
